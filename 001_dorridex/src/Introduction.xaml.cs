@@ -42,8 +42,8 @@ namespace dorridex
         }
 
         /// <summary>
-        /// The close button quits the whole application with exit code 0, while Next only closes
-        /// this window.
+        /// The close button quits the whole application with exit code 0, while Next closes this
+        /// window and shows the EULA.
         /// </summary>
         private void closeWin(object sender, System.EventArgs e)
         {
@@ -73,11 +73,12 @@ namespace dorridex
             this.DragMove();
         }
         /// <summary>
-        /// This closes only this window and leaves the application running.
+        /// This closes only this window and leads on to the EULA.
         /// </summary>
         private void OnNext(object sender, System.EventArgs e)
         {
                this.Close();
+               new EULA().ShowDialog();
          }
 
      }

@@ -118,11 +118,13 @@ namespace dorridex
                 {
                     var intro = new Introduction();
                     intro.ShowDialog();
-                    // The flag is written once the introduction dialog closes, however that dialog
-                    // was ended.
-                    RegistryKey key = SmartPinRegistry.GetSmartPinKey(true);
-                    string name = "AcceptedEula";
-                    SmartPinRegistry.SetBoolValue(key, name, true);      // EULA accepted, save that in key
+                    // Only the EULA's Accept records acceptance; declining or closing ends the
+                    // program, and the next start shows the introduction again.
+                    if (!EulaAccepted())
+                    {
+                        Current.Shutdown();
+                        return;
+                    }
 
                     // If profiles weren't read successfully, then create a blank slate
                     if (profMan.AvailableProfiles.Count == 0)

@@ -52,6 +52,9 @@ namespace dorridex
             InitializeComponent();
 
             _theApp = (App)System.Windows.Application.Current;
+            AppList.ItemsSource = _theApp.UnAcceleratedApps;
+            listCustomSets.ItemsSource = _theApp.CustomFileSets;
+            ComboProfileSelector.ItemsSource = App.Profiles;
 
             Activated += new System.EventHandler(Window1_Activated);
 
@@ -352,6 +355,13 @@ namespace dorridex
                     this.btnCreateCustomSet2.Visibility = Visibility.Collapsed;
                 }
             }
+        }
+
+        void btnManageProfiles_Click(object sender, RoutedEventArgs e)
+        {
+            ManageProfiles dlg = new ManageProfiles();
+            Window1._ChildWindow = dlg;
+            dlg.ShowDialog();
         }
 
         void miDuplicate_Click(object sender, RoutedEventArgs e)

@@ -44,6 +44,7 @@ namespace dorridex
             this.Top = parentWindow.Top + 150;
             this.Left = parentWindow.Left + 55;
             InitializeComponent();
+            listProfiles.ItemsSource = App.Profiles;
             //Setup the Event Handlers
             btnDone.Click += new RoutedEventHandler(btnDone_Click);
             btnImport.Click += new RoutedEventHandler(btnImport_Click);
