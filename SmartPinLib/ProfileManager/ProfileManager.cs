@@ -30,16 +30,15 @@ namespace Intel.SmartPinLib.ProfileManager
         /// </summary>
         public ProfileManager()
         {
-            foreach (string file in Directory.GetFiles(ProfileFolder, "*.xml"))
-                _availableProfiles.Add(Load<ProfileItem>(file).ProfileInfo);
-            ReloadCustomFileSets();
-
             string current = SmartPinRegistry.GetCurrentProfile();
-            foreach (ProfileInfoItem info in _availableProfiles)
+            foreach (string file in Directory.GetFiles(ProfileFolder, "*.xml"))
             {
-                if (info.Name == current)
-                    EnableProfile(info);
+                ProfileItem profile = Load<ProfileItem>(file);
+                _availableProfiles.Add(profile.ProfileInfo);
+                if (profile.ProfileInfo.Name == current)
+                    _currentProfile = profile;
             }
+            ReloadCustomFileSets();
         }
 
         public ProfileItem CurrentProfile
