@@ -63,8 +63,7 @@ namespace Intel.SmartPinLib.ProfileManager
             {
                 if (SmartPinClass.IsHardwareAvailableForPinning() == false)
                     throw new ProfileItemPinException("No cache device is available for pinning.");
-                foreach (ApplicationFileItem file in item.Files)
-                    PinFile(item, file, onPinFailure);
+                Pin(item, onPinFailure);
             }
             finally
             {
@@ -87,10 +86,7 @@ namespace Intel.SmartPinLib.ProfileManager
         public void Pin()
         {
             foreach (ApplicationItem item in Applications)
-            {
-                foreach (ApplicationFileItem file in item.Files)
-                    PinFile(item, file, null);
-            }
+                Pin(item, null);
             Store();
         }
 
@@ -165,6 +161,12 @@ namespace Intel.SmartPinLib.ProfileManager
                 if (onPinFailure != null)
                     onPinFailure(this, new ApplicationItemFailureEventArgs(item, file));
             }
+        }
+
+        private void Pin(ApplicationItem item, ApplicationItem_OnPinFailureEventDelegate onPinFailure)
+        {
+            foreach (ApplicationFileItem file in item.Files)
+                PinFile(item, file, onPinFailure);
         }
 
         private static void Unpin(ApplicationItem item)
