@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Intel.SmartPinLib.ProfileManager;
 using Xunit;
 
@@ -15,8 +16,15 @@ namespace SmartPin.Tests
             ulong free = FreeSize();
             ApplicationItem editor = NewApplication("Editor", 4000, 5000);
             ApplicationItem game = NewApplication("Game", 20000);
-            List<ApplicationItem> unpinned = new List<ApplicationItem>();
-            editor.OnUnpinEvent += delegate(object sender, ApplicationItemEventArgs e) { unpinned.Add(e.App); };
+            ManualResetEvent unpinned = new ManualResetEvent(false);
+            ApplicationItem unpinnedApp = null;
+            int unpinThread = Thread.CurrentThread.ManagedThreadId;
+            editor.OnUnpinEvent += delegate(object sender, ApplicationItemEventArgs e)
+            {
+                unpinnedApp = e.App;
+                unpinThread = Thread.CurrentThread.ManagedThreadId;
+                unpinned.Set();
+            };
 
             profile.AddApplication(editor, null);
             Assert.Equal(free - 10000, FreeSize());
@@ -27,8 +35,12 @@ namespace SmartPin.Tests
             Assert.Equal(31000UL, profile.ProfileInfo.PinnedSize);
 
             profile.RemoveApplication(editor);
+            // Unpinning ends on a background thread after RemoveApplication returns, so that
+            // Window1's drag back, which subscribes afterwards, still hears of it.
+            Assert.True(unpinned.WaitOne(10000));
+            Assert.Same(editor, unpinnedApp);
+            Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, unpinThread);
             Assert.Equal(free, FreeSize());
-            Assert.Equal(new[] { editor }, unpinned);
 
             ProfileItem stored = new ProfileManager().CurrentProfile;
             Assert.Equal(new[] { game }, stored.Applications);

@@ -121,10 +121,7 @@ namespace Intel.SmartPinLib.ProfileManager
         {
             ApplicationFileItemList files = new ApplicationFileItemList();
             if (Type == ApplicationItemType.Application)
-            {
-                foreach (string file in Directory.GetFiles(System.IO.Path.GetDirectoryName(Path), "*", SearchOption.AllDirectories))
-                    files.Add(new ApplicationFileItem(file));
-            }
+                AddFolderFiles(System.IO.Path.GetDirectoryName(Path), files);
             else
             {
                 foreach (ApplicationFileItem file in Files)
@@ -134,6 +131,24 @@ namespace Intel.SmartPinLib.ProfileManager
                 }
             }
             return files;
+        }
+
+        /// <summary>
+        /// Adds the files of the folder and the folders below it, skipping a folder that can't be
+        /// read.
+        /// </summary>
+        private static void AddFolderFiles(string folder, ApplicationFileItemList files)
+        {
+            try
+            {
+                foreach (string file in Directory.GetFiles(folder))
+                    files.Add(new ApplicationFileItem(file));
+                foreach (string subfolder in Directory.GetDirectories(folder))
+                    AddFolderFiles(subfolder, files);
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
         }
 
         internal void RaiseUnpinEvent()

@@ -73,14 +73,20 @@ namespace Intel.SmartPinLib.ProfileManager
         }
 
         /// <summary>
-        /// Removes and stores, unpins the item's files, then raises the item's OnUnpinEvent.
+        /// Removes and stores, then on a background thread unpins the item's files and raises the
+        /// item's OnUnpinEvent from that thread.
         /// </summary>
         public void RemoveApplication(ApplicationItem item)
         {
             Applications.Remove(item);
             Store();
-            Unpin(item);
-            item.RaiseUnpinEvent();
+            Thread thread = new Thread(delegate()
+            {
+                Unpin(item);
+                item.RaiseUnpinEvent();
+            });
+            thread.IsBackground = true;
+            thread.Start();
         }
 
         public void Pin()

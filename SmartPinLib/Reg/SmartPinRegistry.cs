@@ -28,12 +28,13 @@ namespace Intel.SmartPinLib.Reg
         private static readonly string[] SizeUnits = { "bytes", "KB", "MB", "GB" };
 
         /// <summary>
-        /// Opens the Dashboard key, creating it when it is missing.
+        /// Opens the Dashboard key. A writable key is created when it is missing; without it, a
+        /// key opened for reading is null.
         /// </summary>
         public static RegistryKey GetSmartPinKey(bool writable)
         {
             RegistryKey key = Registry.LocalMachine.OpenSubKey(SMARTPINREGKEY, writable);
-            if (key == null)
+            if (key == null && writable)
                 key = Registry.LocalMachine.CreateSubKey(SMARTPINREGKEY);
             return key;
         }
@@ -63,8 +64,7 @@ namespace Intel.SmartPinLib.Reg
         /// </summary>
         public static string GetCurrentProfile()
         {
-            using (RegistryKey key = GetSmartPinKey(false))
-                return key.GetValue(CURRENT_PROFILE_VALUE) as string;
+            return GetValue(CURRENT_PROFILE_VALUE) as string;
         }
 
         public static void SetVisualizerKeys(double percentFull, ulong pinnedSize, ulong cacheSize)
@@ -81,13 +81,10 @@ namespace Intel.SmartPinLib.Reg
 
         public static string GetStorageFolder()
         {
-            using (RegistryKey key = GetSmartPinKey(false))
-            {
-                string folder = key.GetValue(STORAGE_FOLDER_VALUE) as string;
-                if (String.IsNullOrEmpty(folder))
-                    folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Intel", "Turbo Memory", "Dashboard");
-                return folder;
-            }
+            string folder = GetValue(STORAGE_FOLDER_VALUE) as string;
+            if (String.IsNullOrEmpty(folder))
+                folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Intel", "Turbo Memory", "Dashboard");
+            return folder;
         }
 
         /// <summary>
@@ -104,6 +101,15 @@ namespace Intel.SmartPinLib.Reg
             }
             unit = SizeUnits[index];
             return size.ToString("0.#");
+        }
+
+        /// <summary>
+        /// The value, or null when the key or the value is missing; the key is not created.
+        /// </summary>
+        private static object GetValue(string name)
+        {
+            using (RegistryKey key = GetSmartPinKey(false))
+                return key == null ? null : key.GetValue(name);
         }
 
         private static void SetValue(string name, object value, RegistryValueKind kind)
