@@ -340,6 +340,8 @@ namespace Intel.SmartPin
             }
             catch (Exception exc)
             {
+                // Clearing it here too keeps a failed start from blocking every later tick.
+                profileManager = null;
                 eventLog.WriteEntry(string.Format("Exception: {0} (type {1}).",
                     exc.Message, exc.GetType().ToString()),
                     EventLogEntryType.Warning);
