@@ -84,6 +84,8 @@ namespace dorridex
         /// </summary>
         private void _appitem_OnGetFilesEvent(object sender, Intel.SmartPinLib.ProfileManager.ApplicationItemEventArgs e)
         {
+            // The files are fetched once, so the item need not keep this window any longer.
+            _appitem.OnGetFilesEvent -= new ApplicationItem_OnGetFilesEventDelegate(_appitem_OnGetFilesEvent);
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new DelegateSetAppFilesBinding(UpdateBindings));
         }
 

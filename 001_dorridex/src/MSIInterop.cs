@@ -61,11 +61,11 @@ namespace dorridex
 
             uint err = MsiGetShortcutTargetW(shortcutTarget, productCodeBuf, featureIdBuf, componentCodeBuf);
 
-            // The buffers are parsed whatever the result code; the caller gets the code through
-            // the return value.
-            productCode = new Guid(productCodeBuf.ToString());
+            // The buffers hold GUIDs only when the call succeeds (0); otherwise the GUIDs are left
+            // empty and the caller gets the code through the return value.
+            productCode = err == 0 ? new Guid(productCodeBuf.ToString()) : Guid.Empty;
             featureId = featureIdBuf.ToString();
-            componentCode = new Guid(componentCodeBuf.ToString());
+            componentCode = err == 0 ? new Guid(componentCodeBuf.ToString()) : Guid.Empty;
 
             return err;
         }

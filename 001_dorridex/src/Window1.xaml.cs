@@ -147,7 +147,7 @@ namespace dorridex
             {
                 case Key.Apps:
 
-                    if (App.profMan.CurrentProfile.Applications.Count == 0)
+                    if (App.profMan.CurrentProfile == null || App.profMan.CurrentProfile.Applications.Count == 0)
                         this.AccAppCM.Visibility = System.Windows.Visibility.Hidden;
                     else
                         this.AccAppCM.Visibility = System.Windows.Visibility.Visible;
@@ -391,6 +391,7 @@ namespace dorridex
 
         void AcceleratedAppList_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            AccAppList_mdown = false;
             if (Helpers.IsMouseOverScrollbar(AcceleratedAppList) == false)
             {
                 if (e.LeftButton == MouseButtonState.Pressed)
@@ -456,6 +457,8 @@ namespace dorridex
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine(ex.GetBaseException().ToString());
+                // the add failed before the Drop event was re-enabled, so re-enable it here
+                AcceleratedAppList.Drop += new DragEventHandler(AcceleratedAppList_Drop);
             }
 
             // The press flags are cleared on every drop so that a later mouse move does not start
@@ -622,6 +625,7 @@ namespace dorridex
 
         void AppList_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            AppList_mdown = false;
             if (Helpers.IsMouseOverScrollbar(AppList) == false)
             {
                 if (e.LeftButton == MouseButtonState.Pressed)
@@ -707,6 +711,7 @@ namespace dorridex
 
         void listCustomSets_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            listCustomSets_mdown = false;
             if (Helpers.IsMouseOverScrollbar(listCustomSets) == false)
             {
                 if (e.LeftButton == MouseButtonState.Pressed)
@@ -875,6 +880,8 @@ namespace dorridex
                 catch (ProfileItemPinException ex)
                 {
                     MessageBox.Show(ex.Message);
+                    // re-enable the Drop event on the AcceleratedAppList
+                    AcceleratedAppList.Drop += new DragEventHandler(AcceleratedAppList_Drop);
                 }
             }
             else
@@ -954,6 +961,7 @@ namespace dorridex
             catch (Exception ex)
             {
                 Trace.WriteLine(ex.Message); 
+                MessageBox.Show(ex.Message);
             }
         }
 
