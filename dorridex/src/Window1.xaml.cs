@@ -195,11 +195,8 @@ namespace dorridex
 
                     AcceleratedAppList.ItemsSource = _theApp.AcceleratedApps;
 
-                    ApplicationItem item;
-
-                    foreach (ApplicationItem item1 in App.profMan.CurrentProfile.Applications)
+                    foreach (ApplicationItem item in App.profMan.CurrentProfile.Applications)
                     {
-                        item = item1 as ApplicationItem;
                         if (item.Type == ApplicationItemType.Application)
                         {
                             int index = _theApp.UnAcceleratedApps.IndexOf(item);
@@ -496,7 +493,7 @@ namespace dorridex
                 {
 
                     ulong size = 0;
-                    Intel.SmartPin.HWInterface.GetAppPinFreeSize(ref size);
+                    HWInterface.GetAppPinFreeSize(ref size);
 
 
                     // Check to see that we have enough cache.
@@ -534,12 +531,10 @@ namespace dorridex
                         }
 
                         // Add and pin the item.
-                        ApplicationItem appitem = null;
-
                         if (OkayToPin)
-                            appitem = App.profMan.CurrentProfile.AddApplication(item, new ApplicationItem_OnPinFailureEventDelegate(OnPinFailureEvent));
+                            App.profMan.CurrentProfile.AddApplication(item, new ApplicationItem_OnPinFailureEventDelegate(OnPinFailureEvent));
                         else
-                            appitem = App.profMan.CurrentProfile.AddApplication(item);
+                            App.profMan.CurrentProfile.AddApplication(item);
 
                     }
 
@@ -565,7 +560,7 @@ namespace dorridex
             AcceleratedAppList.Drop += new DragEventHandler(AcceleratedAppList_Drop);
 
             ulong size = 0;
-            Intel.SmartPin.HWInterface.GetAppPinFreeSize(ref size);
+            HWInterface.GetAppPinFreeSize(ref size);
 
             // Check to see that we have enough cache.
             if (e.App.ActualSize > size)
@@ -606,10 +601,9 @@ namespace dorridex
         {
 
             var item = obj as ApplicationItem;
-            ApplicationItem newitem = null;
 
             ulong size = 0;
-            Intel.SmartPin.HWInterface.GetAppPinFreeSize(ref size);
+            HWInterface.GetAppPinFreeSize(ref size);
 
             _theApp.UnAcceleratedApps.Remove(item);
             this.textInstructions.Visibility = Visibility.Collapsed;
@@ -617,9 +611,9 @@ namespace dorridex
             // Same rule as in HandleApplicationItemAcceleration: an item larger than the free
             // space is added without the pin-failure callback.
             if (item.ActualSize > size)
-                newitem = App.profMan.CurrentProfile.AddApplication(item);
+                App.profMan.CurrentProfile.AddApplication(item);
             else
-                newitem = App.profMan.CurrentProfile.AddApplication(item,
+                App.profMan.CurrentProfile.AddApplication(item,
                     new ApplicationItem_OnPinFailureEventDelegate(OnPinFailureEvent));
         }
 
@@ -717,7 +711,7 @@ namespace dorridex
                 if (e.LeftButton == MouseButtonState.Pressed)
                 {
                     listCustomSets_mdown = true;
-                    Window1._startPoint = Helpers.MouseUtilities.GetMousePosition((listCustomSets as ListBox));
+                    Window1._startPoint = Helpers.MouseUtilities.GetMousePosition(listCustomSets);
                     _sourceContainer = listCustomSets;
                 }
             }
@@ -892,7 +886,7 @@ namespace dorridex
 
         void OnPinFailureEvent(object sender, ApplicationItemFailureEventArgs e)
         {
-            MessageBoxResult res = MessageBox.Show(
+            MessageBox.Show(
             (string)this.FindResource("PinFailedMessage"),
             (string)this.FindResource("TurboMemoryMsgBoxHeader"));
         }
@@ -911,9 +905,6 @@ namespace dorridex
         void miCopyToFlash_Click(object sender, RoutedEventArgs e)
         {
             var item = (ApplicationItem)this.listCustomSets.SelectedItem;
-            // icon and bmp are never read in this method.
-            DrawingImage icon = this.FindResource("folderIcon_drawing") as DrawingImage;
-            var bmp = new System.Windows.Media.Imaging.BitmapImage();
             bool CacheBigEnough = true;
             bool OkayToPin = true;
 
@@ -922,7 +913,7 @@ namespace dorridex
                 if (item != null)
                 {
                     ulong size = 0;
-                    Intel.SmartPin.HWInterface.GetAppPinFreeSize(ref size);
+                    HWInterface.GetAppPinFreeSize(ref size);
 
                     // Check to see that we have enough cache.
                     if (item.ActualSize > size)
@@ -941,12 +932,10 @@ namespace dorridex
                         textInstructions.Visibility = Visibility.Collapsed;
 
                         // Add and pin the item.
-                        ApplicationItem appitem = null;
-
                         if (OkayToPin)
-                            appitem = App.profMan.CurrentProfile.AddApplication(item, new ApplicationItem_OnPinFailureEventDelegate(OnPinFailureEvent));
+                            App.profMan.CurrentProfile.AddApplication(item, new ApplicationItem_OnPinFailureEventDelegate(OnPinFailureEvent));
                         else
-                            appitem = App.profMan.CurrentProfile.AddApplication(item);
+                            App.profMan.CurrentProfile.AddApplication(item);
 
                         // The set is removed from the custom set list only after it has been added
                         // to the profile.
@@ -1006,8 +995,7 @@ namespace dorridex
 
                  // The comparison ignores order and requires the same count. For example, {a,b}
                  // and {b,a} match, while {a,b} and {a,c} do not.
-                 bool DoIsMatch = FileSetsEqual(newitem.Files, item.Files);
-                 if (DoIsMatch == false)
+                 if (FileSetsEqual(newitem.Files, item.Files) == false)
                  {
                      res = MessageBox.Show((string)this.FindResource("CustomSetChanged"),
                  (string)this.FindResource("TurboMemoryMsgBoxHeader"), MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
@@ -1199,7 +1187,6 @@ namespace dorridex
         {
             Button b = sender as Button;
             ListBoxItem lbi = ((ListBoxItem)Helpers.getAncestor(b, typeof(ListBoxItem)));
-            ApplicationItem item = (ApplicationItem)lbi.Content;
 
             lbi.IsSelected = true;
 
@@ -1263,9 +1250,6 @@ namespace dorridex
                     App.profMan.CurrentProfile != null &&
                     this.ComboProfileSelector.SelectedIndex != App.profMan.AvailableProfiles.IndexOf(App.profMan.CurrentProfile.ProfileInfo))
                 {
-                    var cb = (ComboBox)sender;
-                    var type = sender.GetType();
-
                     // Since the profile is changing, need to unpin and remove apps in the current
                     // profile and add them to the UnaccelerataedApp collection. Reload CustomFileSets as well.
                     foreach (ApplicationItem item in App.profMan.CurrentProfile.Applications)
