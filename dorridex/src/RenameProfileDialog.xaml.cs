@@ -44,7 +44,7 @@ namespace dorridex
         void btnDone_Click(object sender, RoutedEventArgs e)
         {
             this.NewName = this.text_input.Text;
-            bool okToDisable = true;
+            bool okToClose = true;
 
             try
             {
@@ -60,18 +60,18 @@ namespace dorridex
                 {
                     System.Windows.MessageBox.Show((string)this.FindResource("InvalidProfileName"),
                         (string)this.FindResource("TurboMemoryMsgBoxHeader"));
-                    okToDisable = false;
+                    okToClose = false;
                 }
             }
             catch (System.IO.PathTooLongException)
             {
                 System.Windows.MessageBox.Show((string)this.FindResource("PathTooLong"),
                     (string)this.FindResource("TurboMemoryMsgBoxHeader"), MessageBoxButton.OK, MessageBoxImage.Hand);
-                okToDisable = false;
+                okToClose = false;
             }
 
             // The dialog stays open after a rejected name so the user can correct it.
-            if (okToDisable)
+            if (okToClose)
                                 this.Close();
 
         }

@@ -209,9 +209,6 @@ namespace dorridex
         {
             Button btn = sender as Button;
             ListBoxItem lbItem = (ListBoxItem)Helpers.getAncestor(btn, typeof(ListBoxItem));
-            // The row's own content is read before selection changes; the deletion itself works on
-            // SelectedItem.
-            string strSelReg = ((ProfileInfoItem)lbItem.Content).Name;
             // Select the List Item for this button
             lbItem.IsSelected = true;
             // Delete the profile
@@ -248,8 +245,6 @@ namespace dorridex
                 openFileDialog.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);
                 openFileDialog.Multiselect = false;
                 openFileDialog.CheckPathExists = true;
-
-                App app= (App)(App.Current);
 
                 if (System.Windows.Forms.DialogResult.OK == openFileDialog.ShowDialog())
                 {

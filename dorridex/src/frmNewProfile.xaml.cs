@@ -36,7 +36,6 @@ namespace dorridex
             // Set up the event handler
             btnNext.Click += new RoutedEventHandler(btnNext_Click);
             btnHelp.Click += new RoutedEventHandler(btnHelp_Click);
-            App app = (App)(App.Current);
         }
 
         private void btnHelp_Click(object sender, RoutedEventArgs e)
@@ -59,13 +58,11 @@ namespace dorridex
         /// </summary>
         void btnNext_Click(object sender, RoutedEventArgs e)
         {
-            //Get the name to use for the profile
-            string profileName = this.text_input.Text;
-            // Stays null when creation throws; okToDisable then keeps EnableProfile from using it.
+            // Stays null when creation throws; okToClose then keeps EnableProfile from using it.
             ProfileItem mProf = null;
             // Cleared by a bad name or an over-long path so the profile is not enabled and the
             // dialog stays open for another try.
-            bool okToDisable = true;
+            bool okToClose = true;
 
             try
             {
@@ -81,29 +78,29 @@ namespace dorridex
                 {
                     System.Windows.MessageBox.Show((string)this.FindResource("InvalidProfileName"),
                         (string)this.FindResource("TurboMemoryMsgBoxHeader"), MessageBoxButton.OK, MessageBoxImage.Hand);
-                    okToDisable = false;
+                    okToClose = false;
                 }
                 catch (PathTooLongException)
                 {
                     System.Windows.MessageBox.Show((string)this.FindResource("PathTooLong"),
                         (string)this.FindResource("TurboMemoryMsgBoxHeader"), MessageBoxButton.OK, MessageBoxImage.Hand);
-                    okToDisable = false;
+                    okToClose = false;
                 }
 
                 // A newly created profile is made the active one straight away.
-                if (okToDisable)
+                if (okToClose)
                     // Enable it
                     App.profMan.EnableProfile(mProf.ProfileInfo);
             }
             catch (Exception ex)
             {
-                // After an unexpected failure okToDisable is still true, so the dialog closes
+                // After an unexpected failure okToClose is still true, so the dialog closes
                 // anyway.
                 System.Windows.MessageBox.Show(String.Format("An unexpected exception occurred. Message: {0}. Stack Trace: {1}", ex.Message, ex.StackTrace));
             }
             
             //Close the dialog
-            if (okToDisable)
+            if (okToClose)
                 this.Close();
         }
 
