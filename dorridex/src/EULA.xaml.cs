@@ -38,11 +38,11 @@ namespace dorridex
         /// </summary>
         private void btnHelp_Click(object sender, RoutedEventArgs e)
         {
-            string strsPath = App.strCurrDirectory + "\\Resources\\en-US\\Robson.chm";
+            string strPath = App.strCurrDirectory + "\\Resources\\en-US\\Robson.chm";
 
             if ((App.helpProcess == null) || (App.helpProcess.HasExited == true))
             {
-                App.helpProcess = System.Diagnostics.Process.Start(strsPath);
+                App.helpProcess = System.Diagnostics.Process.Start(strPath);
             }
             // Show the window in its default size.
             SetForegroundWindow(App.helpProcess.MainWindowHandle);
@@ -120,9 +120,8 @@ namespace dorridex
         /// </summary>
         private void OnEULAAccept(object sender, System.EventArgs e)
         {
-            RegistryKey mainKey = Intel.SmartPinLib.Reg.SmartPinRegistry.GetSmartPinKey(true);
-            string eularegkey = "AcceptedEula";
-            Intel.SmartPinLib.Reg.SmartPinRegistry.SetBoolValue(mainKey, eularegkey, true);
+            RegistryKey mainKey = SmartPinRegistry.GetSmartPinKey(true);
+            SmartPinRegistry.SetBoolValue(mainKey, SmartPinRegistry.SMARTPIN_EULA_KEY, true);
             this.Close();
         }
 

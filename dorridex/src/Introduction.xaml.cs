@@ -30,11 +30,11 @@ namespace dorridex
         /// </summary>
         private void btnHelp_Click(object sender, RoutedEventArgs e)
         {
-            string strsPath = App.strCurrDirectory + "\\Resources\\en-US\\Robson.chm";
+            string strPath = App.strCurrDirectory + "\\Resources\\en-US\\Robson.chm";
 
             if ((App.helpProcess == null) || (App.helpProcess.HasExited == true))
             {
-                App.helpProcess = System.Diagnostics.Process.Start(strsPath);
+                App.helpProcess = System.Diagnostics.Process.Start(strPath);
             }
             // Show the window in its default size.
             SetForegroundWindow(App.helpProcess.MainWindowHandle);

@@ -167,18 +167,17 @@ namespace dorridex
         {
             // Any failure reading the registry leaves this false, so the introduction is shown
             // again rather than skipped.
-            bool EulaAccepted = false;
+            bool accepted = false;
             try
             {
                 RegistryKey key = SmartPinRegistry.GetSmartPinKey(true);
-                string name = SmartPinRegistry.SMARTPIN_EULA_KEY;
-                SmartPinRegistry.GetBoolValue(key, name, ref EulaAccepted);
+                SmartPinRegistry.GetBoolValue(key, SmartPinRegistry.SMARTPIN_EULA_KEY, ref accepted);
             }
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine(string.Format("Exception message: {0}, source: {1}", ex.Message, ex.Source));
             }
-            return EulaAccepted;
+            return accepted;
         }
 
         private void InitAppListItems()
@@ -238,11 +237,11 @@ namespace dorridex
                         // if so - get the target GUID and decipher it to a valid img-file path
                         try
                         {
-                            Guid ComponentGUID = new Guid();
-                            string FeatureGUID = null;
-                            Guid ProductGUID = new Guid();
-                            uint ret = MSIInterop.GetShortcutTarget(s, out ComponentGUID, out FeatureGUID, out ProductGUID);
-                            targetpath = MSIInterop.GetComponentPath(ComponentGUID.ToString("B"), ProductGUID.ToString("B"));
+                            Guid ProductGUID;
+                            string FeatureID;
+                            Guid ComponentGUID;
+                            MSIInterop.GetShortcutTarget(s, out ProductGUID, out FeatureID, out ComponentGUID);
+                            targetpath = MSIInterop.GetComponentPath(ProductGUID.ToString("B"), ComponentGUID.ToString("B"));
                             targetpath = targetpath.ToLower();
                         }
                         catch(FormatException)
@@ -274,14 +273,11 @@ namespace dorridex
                             AppProfiler ap = new AppProfiler(targetpath);
                             if (ap.IsValidPE() == true)
                             {
-                                System.Drawing.Icon appicon = System.Drawing.SystemIcons.WinLogo;
-                                string friendlyname = null;
                                 System.Windows.Media.Imaging.BitmapSource bs = Helpers.GetImageSourceFromIcon(targetpath);
-                                FileVersionInfo filever = FileVersionInfo.GetVersionInfo(targetpath);
                                 // The display name comes from the shortcut file name, not the
                                 // executable, so two shortcuts to the same program may show
                                 // different names.
-                                friendlyname = System.IO.Path.GetFileNameWithoutExtension(s);
+                                string friendlyname = System.IO.Path.GetFileNameWithoutExtension(s);
 
                                 // populate the unaccelerated apps list
                                 ApplicationItem UnAcceleratedApp = new ApplicationItem(friendlyname, targetpath);
