@@ -123,19 +123,19 @@ namespace dorridex
             // Clearing first keeps a single sort key; otherwise each choice would be added as a
             // secondary sort.
             listApplist.Items.SortDescriptions.Clear();
-            SortDescription sortbydecscriptor = new SortDescription();
-            sortbydecscriptor.Direction = ListSortDirection.Ascending;
+            SortDescription sortDescriptor = new SortDescription();
+            sortDescriptor.Direction = ListSortDirection.Ascending;
 
             // Index order must match the ComboBox items in the XAML: 0 Size, 1 Name, anything else
             // Type.
             if (SortCombo.SelectedIndex == 0)
-                sortbydecscriptor.PropertyName = "ActualSize";
+                sortDescriptor.PropertyName = "ActualSize";
             else if (SortCombo.SelectedIndex == 1)
-                sortbydecscriptor.PropertyName = "Name";
+                sortDescriptor.PropertyName = "Name";
             else
-                sortbydecscriptor.PropertyName = "Type";
+                sortDescriptor.PropertyName = "Type";
 
-            listApplist.Items.SortDescriptions.Add(sortbydecscriptor);
+            listApplist.Items.SortDescriptions.Add(sortDescriptor);
         }
     }
 }

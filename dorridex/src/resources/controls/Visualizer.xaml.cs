@@ -135,11 +135,11 @@ namespace dorridex.resources.controls
                     if (CACHE_SIZE <= App.profMan.CurrentProfile.ProfileInfo.PinnedSize)
                         actualDisplayValue = 0;
                     else
-                        actualDisplayValue = Convert.ToUInt64(CACHE_SIZE - App.profMan.CurrentProfile.ProfileInfo.PinnedSize);
+                        actualDisplayValue = CACHE_SIZE - App.profMan.CurrentProfile.ProfileInfo.PinnedSize;
 	                txtLabel.Text = "FREE";
                     break;
                 case VisualizerState.SpaceUsed:
-                    actualDisplayValue = Convert.ToUInt64(App.profMan.CurrentProfile.ProfileInfo.PinnedSize);
+                    actualDisplayValue = App.profMan.CurrentProfile.ProfileInfo.PinnedSize;
 	                txtLabel.Text = "USED";
                     break;
             }
@@ -172,8 +172,8 @@ namespace dorridex.resources.controls
 
             // Determine the point that should be shown on the line
             int offset = 20;
-            int eclipseWidth = (int)myEllipse.Width;
-            int Xoffset = eclipseWidth / 2;
+            int ellipseWidth = (int)myEllipse.Width;
+            int Xoffset = ellipseWidth / 2;
             int x, y;
             x = y = Xoffset;
             // The clip radius reaches 20 past the ellipse so the wedge covers its whole rim. For a
@@ -183,8 +183,8 @@ namespace dorridex.resources.controls
             int x1 = x;
             int y1 = y + Xoffset;
 
-            int x2 = (int)Math.Floor((double)x + cos * Xoffset);
-            int y2 = (int)Math.Floor((double)y - sin * Xoffset);
+            int x2 = (int)Math.Floor(x + cos * Xoffset);
+            int y2 = (int)Math.Floor(y - sin * Xoffset);
             PathFigure figure = new PathFigure();
             figure.StartPoint = new System.Windows.Point(x, y);
             figure.Segments.Add(new LineSegment(new System.Windows.Point(x1, y1), false));
