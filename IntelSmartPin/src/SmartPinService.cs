@@ -172,7 +172,7 @@ namespace Intel.SmartPin
             try
             {
                 SmartPinKey =
-                    Microsoft.Win32.Registry.LocalMachine.OpenSubKey(
+                    Registry.LocalMachine.OpenSubKey(
                     SMARTPINREGKEY);
 
                 if (SmartPinKey != null)
@@ -181,8 +181,8 @@ namespace Intel.SmartPin
                     // fractional seconds. That is why the sentinel check below compares only the
                     // long date strings and not the exact values.
                     lastUpdateTime =
-                            DateTime.Parse(((string)(SmartPinKey.GetValue(
-                            LASTUPDATETIMEVALUE, DateTime.MaxValue.ToString()))));
+                            DateTime.Parse((string)SmartPinKey.GetValue(
+                            LASTUPDATETIMEVALUE, DateTime.MaxValue.ToString()));
                 }
             }
             catch (Exception)
@@ -222,7 +222,7 @@ namespace Intel.SmartPin
                 // fraction. For example, a last update 18 hours ago leaves 6 hours, which is
                 // 21,600,000 ms.
                 double timeToNextUpdateInMilliseconds =
-                    Convert.ToDouble(timeToNextUpdate.Ticks / 10000);
+                    timeToNextUpdate.Ticks / TimeSpan.TicksPerMillisecond;
 
                 // Do some rudimentary error checking
                 if (timeToNextUpdateInMilliseconds > TIMER_INTERVAL)
@@ -238,13 +238,13 @@ namespace Intel.SmartPin
                     // With no recorded time, the current time is stored and the full one-day
                     // interval kept. The first check after install therefore comes a day later.
                     SmartPinKey =
-                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(
+                        Registry.LocalMachine.OpenSubKey(
                         SMARTPINREGKEY, true);
 
                     if (SmartPinKey != null)
                     {
                         SmartPinKey.SetValue(LASTUPDATETIMEVALUE,
-                            (DateTime.Now).ToString());
+                            DateTime.Now.ToString());
                     }
                 }
                 catch (Exception)
@@ -282,7 +282,7 @@ namespace Intel.SmartPin
                 try
                 {
                     SmartPinKey =
-                        Microsoft.Win32.Registry.LocalMachine.OpenSubKey(
+                        Registry.LocalMachine.OpenSubKey(
                         SMARTPINREGKEY, true);
 
                     if (SmartPinKey != null)
@@ -290,7 +290,7 @@ namespace Intel.SmartPin
                         // The timestamp records when a check began, not whether it succeeded. A
                         // failing update still pushes the next check back a day.
                         SmartPinKey.SetValue(LASTUPDATETIMEVALUE,
-                            (DateTime.Now).ToString());
+                            DateTime.Now.ToString());
                     }
                 }
                 catch (Exception)
